@@ -49,7 +49,7 @@ namespace WELRODEX.DigitalSignature
         }
 
         public string Sign(string contentToSign) {
-            Byte[] documentBytesRaw = Encoding.ASCII.GetBytes(contentToSign);
+            Byte[] documentBytesRaw = Encoding.GetEncoding("us-ascii", EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetBytes(contentToSign);
             SignedCms signedCms = new SignedCms(new ContentInfo(documentBytesRaw));
 
             X509Certificate2 signingCertificate = PromptForCertificateSelection();
@@ -74,6 +74,7 @@ namespace WELRODEX.DigitalSignature
 
             X509Certificate2Collection selectedOption = X509Certificate2UI.SelectFromCollection(store.Certificates, "Select a certificate",
                                                                                                 "Select a certificate", X509SelectionFlag.SingleSelection);
+            store.Close();
 
             X509Certificate2 signingCertificate = selectedOption[0];
             return signingCertificate;

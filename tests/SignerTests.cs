@@ -40,6 +40,7 @@ namespace WELRODEX.DigitalSignature.Tests
             signedCms.CheckSignature(true);
             Assert.Equal(Encoding.ASCII.GetBytes("some text"), signedCms.ContentInfo.Content);
             Assert.Equal(Sha256, signedCms.SignerInfos[0].DigestAlgorithm.Value);
+            Assert.Throws<EncoderFallbackException>(() => new TestSigner("sha256RSA.pfx").Sign("Müller"));
         }
 
         [Fact]
