@@ -28,8 +28,8 @@ namespace WELRODEX.DigitalSignature
     {
         public string SignEDI(string contentToSign)
         {
-            var base64encoded = Convert.FromBase64String(contentToSign);
-            SignedCms signedCms = new SignedCms(new ContentInfo(base64encoded), true);
+            var documentBytes = Convert.FromBase64String(contentToSign);
+            SignedCms signedCms = new SignedCms(new ContentInfo(documentBytes), true);
 
             X509Certificate2 signingCertificate = PromptForCertificateSelection();
 
