@@ -76,14 +76,12 @@ namespace WELRODEX.DigitalSignature
                                                                                                 "Select a certificate", X509SelectionFlag.SingleSelection);
             store.Close();
 
-            X509Certificate2 signingCertificate = selectedOption[0];
-            return signingCertificate;
+            return selectedOption[0];
         }
 
-        private bool isSHA2Certificate(X509Certificate2 signingCertficate)
+        private bool isSHA2Certificate(X509Certificate2 signingCertificate)
         {
-            bool result = signingCertficate.SignatureAlgorithm.FriendlyName.ToLower() == "sha256rsa";
-            return result;
+            return signingCertificate.SignatureAlgorithm.FriendlyName.ToLower() == "sha256rsa";
         }
     }
 }
